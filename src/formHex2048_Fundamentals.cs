@@ -496,9 +496,9 @@ namespace Hex_2048_fundamentals
       {
         int intX = RND_GetInt(szGame.Width);
         int intY = RND_GetInt(szGame.Height);
-        // Redraws random cells until an empty one is found; the cap above guarantees one exists,
-        // but a cell picked twice in this batch can still repeat because tiles land only later.
-        while (intArray[intX, intY] > 0)
+        // Redraws random cells until one is found that is empty and not yet taken by this batch,
+        // whose tiles land only later; the cap above guarantees one exists.
+        while (intArray[intX, intY] > 0 || lstTilesNew.Exists(tileNew => tileNew.pt == new Point(intX, intY)))
         {
           intX = RND_GetInt(szGame.Width);
           intY = RND_GetInt(szGame.Height);
