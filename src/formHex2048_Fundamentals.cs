@@ -85,7 +85,8 @@ namespace Hex_2048_fundamentals
           case enuMode.GameOver:
             break;
           case enuMode.RemoveFinalTile:
-            // Ten ticks shrink the red ring from full size to nothing before play returns to idle.
+            // Ten ticks shrink the red ring from full size to nothing, then the tile is cleared and
+            // gathering runs again, which returns play to idle.
             intCounter_RemoveTile = 10;
             break;
           case enuMode.MovingTile:
@@ -137,6 +138,7 @@ namespace Hex_2048_fundamentals
     int intCounter_AddTile = 0;
     int intCounter_RemoveTile = 0;
     int intCounter_FlashTiles = 0;
+    Point ptTileFinal = new Point(-1, -1);
 
     bool bolHighlight = false;
     Point ptTileHighlight_p = new Point(-1, -1);
@@ -226,8 +228,8 @@ namespace Hex_2048_fundamentals
       bolHighlight = !bolHighlight;
       Bitmap bmp = DrawGame();
 
-      // While flashing, only the gathered group blinks; in every other mode the hover and selected
-      // cells get an outline.
+      // While flashing, only the gathered group blinks, and a final tile only gets its ring; in
+      // every other mode the hover and selected cells get an outline.
       switch(eMode)
       {
         case enuMode.FlashLikeTiles:
@@ -240,6 +242,11 @@ namespace Hex_2048_fundamentals
           if (intCounter_FlashTiles <= 0)
             eMode = enuMode.RemoveLikeTiles;
 
+          picGame.Image = bmp;
+          break;
+
+        case enuMode.RemoveFinalTile:
+          Highlight(ref bmp, ptTileFinal, bolHighlight);
           picGame.Image = bmp;
           break;
 
@@ -573,7 +580,10 @@ namespace Hex_2048_fundamentals
           }
           intCounter_RemoveTile--;
           if (intCounter_RemoveTile <= 0)
-            eMode = enuMode.idle;
+          {
+            intArray[ptTile.X, ptTile.Y] = 0;
+            eMode = enuMode.GatherLikeTiles;
+          }
 
           break;
 
@@ -663,13 +673,14 @@ namespace Hex_2048_fundamentals
       {
         gr.FillRectangle(Brushes.White, new RectangleF(0, 0, bmp.Width, bmp.Height));
         Font font = new Font("ms sans-serif", 8);
-        for (int i = 0; i < szGame.Width; i++)
-          for (int j = 0; j < szGame.Height; j++)
+        for (int i = 0; i < intArray.GetLength(0); i++)
+          for (int j = 0; j < intArray.GetLength(1); j++)
           {
             Point ptTL = TileTL(new Point(i, j));
             int intValue = intArray[i, j];
             SolidBrush sbrush = new SolidBrush(clrArray[intValue]);
             gr.FillEllipse(sbrush, new RectangleF(new Point(ptTL.X + 1, ptTL.Y + 1), new Size(szTile.Width - 2, szTile.Height - 2)));
+            sbrush.Dispose();
 
             if (intValue > 0)
             {
@@ -689,6 +700,7 @@ namespace Hex_2048_fundamentals
             gr.DrawString(strDebug, font, Brushes.Black, ptTL);
 
           }
+        font.Dispose();
 
       }
 
@@ -817,9 +829,10 @@ namespace Hex_2048_fundamentals
         lstTilesGathered.RemoveAt(0);
       }
       intArray[ptKeepConnection.X, ptKeepConnection.Y] = intResult;
+      ptTileFinal = ptKeepConnection;
 
-      // Above value 11 (2048) the tile is shown shrinking away; otherwise gathering runs again for
-      // chain merges.
+      // Above value 11 (2048) the tile is shown shrinking away and then cleared; otherwise gathering
+      // runs again for chain merges.
       eMode = intResult > 11 ? enuMode.RemoveFinalTile : enuMode.GatherLikeTiles;
 
     }

@@ -105,6 +105,8 @@ namespace Hex_2048_fundamentals.Tests
     [Fact]
     public void StartDropsFourToSixTilesOnce()
     {
+      // The highlight timer runs from construction on, before the first game sizes the board.
+      Raise("TmrHighlight_Tick");
       Raise("formHex2048_Fundamentals_Activated");
       Assert.Equal("AddingTiles", Mode);
       Assert.True(((Size)Get("szTile")).Width > 0);
@@ -239,9 +241,9 @@ namespace Hex_2048_fundamentals.Tests
     }
 
     [Fact]
-    public void MergePastElevenShowsTheFinalTileThenIdles()
+    public void MergePastElevenShowsTheFinalTileThenClearsIt()
     {
-      StartWithBoard(2, 3, 10, 2, 5, 10, 2, 6, 10, 2, 7, 10);
+      StartWithBoard(2, 3, 10, 2, 5, 10, 2, 6, 10, 2, 7, 10, 0, 7, 1);
       Click(new Point(2, 3));
       Click(new Point(2, 4));
       RunTimer("tmrMoveSelectedTile", "TmrMoveSelectedTile_Tick");
@@ -250,9 +252,27 @@ namespace Hex_2048_fundamentals.Tests
       Assert.Equal("RemoveFinalTile", Mode);
       Assert.Equal(12, Board[2, 4]);
 
-      for (int i = 0; i < 10 && Mode != "idle"; i++)
+      // The ring is drawn on the final tile alone, whatever the pointer hovers.
+      Point ptHover = formHex2048_Fundamentals.TileCenter(new Point(0, 0));
+      Mouse("PicGame_MouseMove", ptHover);
+      Raise("TmrHighlight_Tick");
+      var bmp = (Bitmap)formHex2048_Fundamentals.picGame.Image;
+      Point ptTL = formHex2048_Fundamentals.TileTL(new Point(2, 4));
+      Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(ptTL.X, formHex2048_Fundamentals.TileCenter(new Point(2, 4)).Y).ToArgb());
+      Assert.NotEqual(Color.Red.ToArgb(), bmp.GetPixel(formHex2048_Fundamentals.TileTL(new Point(0, 0)).X, ptHover.Y).ToArgb());
+
+      for (int i = 0; i < 8; i++)
         Raise("TmrHighlight_Tick");
+      Assert.Equal("RemoveFinalTile", Mode);
+      Raise("TmrHighlight_Tick");
       Assert.Equal("idle", Mode);
+      Assert.Equal(1, CountTiles());
+
+      // The next move without a group drops tiles again.
+      Click(new Point(0, 7));
+      Click(new Point(0, 6));
+      RunTimer("tmrMoveSelectedTile", "TmrMoveSelectedTile_Tick");
+      Assert.Equal("AddingTiles", Mode);
     }
 
     [Fact]
