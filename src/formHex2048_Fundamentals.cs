@@ -372,20 +372,20 @@ namespace Hex_2048_fundamentals
       intIndex = intIndex_Array[ptTo.X, ptTo.Y];
       List<Point> lstPtMove = new List<Point>();
       lstPtMove.Add(ptTo);
-      Point ptFull = ptTo;
+      Point ptTrace = ptTo;
       // Walks back from the target to any neighbour one step closer until the start is reached;
       // distances strictly fall, so this ends.
-      while (ptFull.X != ptTileFrom.X || ptFull.Y != ptTileFrom.Y)
+      while (ptTrace.X != ptTileFrom.X || ptTrace.Y != ptTileFrom.Y)
       {
         for (int i = 0; i < 6; i++)
         {
-          var ptNext = move(ptFull, i);
+          var ptNext = move(ptTrace, i);
           if (TileInBounds(ptNext))
           {
             if (intIndex_Array[ptNext.X, ptNext.Y] == intIndex - 1)
             {
               lstPtMove.Add(ptNext);
-              ptFull = ptNext;
+              ptTrace = ptNext;
               intIndex -= 1;
               break; //found path
             }
@@ -409,10 +409,10 @@ namespace Hex_2048_fundamentals
     void TileSize_Set()
     {
       double dblRatio = (double)szGame.Height / (double)szGame.Width;
-      double dblRato_C = (double)picGame.Height / (double)picGame.Width;
+      double dblRatio_C = (double)picGame.Height / (double)picGame.Width;
 
       int intTileSize = 0;
-      if (dblRatio > dblRato_C)
+      if (dblRatio > dblRatio_C)
       {
         // Height-bound: 1.5 extra tiles leave room for the half-tile drop of odd columns.
         intTileSize = (int)(picGame.Height / (1.5 + szGame.Height));
