@@ -408,8 +408,8 @@ namespace Hex_2048_fundamentals
     }
     void TileSize_Set()
     {
-      double dblRatio = (double)szGame.Height / (double)szGame.Width;
-      double dblRatio_C = (double)picGame.Height / (double)picGame.Width;
+      double dblRatio = (double)szGame.Height / szGame.Width;
+      double dblRatio_C = (double)picGame.Height / picGame.Width;
 
       int intTileSize = 0;
       if (dblRatio > dblRatio_C)
@@ -651,9 +651,7 @@ namespace Hex_2048_fundamentals
           var tile = lstTilesNew[i];
           Point ptTL = new Point(tile.ptGraphics.X + 1, tile.ptGraphics.Y + 1); //positioning
           gr.FillEllipse(new SolidBrush(clrArray[tile.Value]), new RectangleF(ptTL, sz));
-          int intValue = tile.Value;
-
-          string strText = Text_Get(intValue);
+          string strText = Text_Get(tile.Value);
 
           Size textSize = TextRenderer.MeasureText(strText, fnt);
 
@@ -695,8 +693,6 @@ namespace Hex_2048_fundamentals
             }
 
             string strDebug = i.ToString() + ", " + j.ToString();
-            Size szDebug = TextRenderer.MeasureText(strDebug, font);
-
             gr.DrawString(strDebug, font, Brushes.Black, ptTL);
 
           }
